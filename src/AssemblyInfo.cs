@@ -13,6 +13,7 @@ using System.Runtime.CompilerServices;
 [assembly: AssemblyCopyright("")]
 [assembly: AssemblyTrademark("")]
 [assembly: AssemblyCulture("")]
+[assembly: InternalsVisibleTo("ZalbeRo.Tests")]
 
 // Version information for an assembly consists of the following four values:
 //

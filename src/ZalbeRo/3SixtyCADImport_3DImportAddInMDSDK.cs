@@ -268,17 +268,17 @@ namespace Jalteren.LanroviaHelpers.Licensing
 			string DecryptedString = string.Empty;
 			System.Security.Cryptography.DESCryptoServiceProvider DES = new System.Security.Cryptography.DESCryptoServiceProvider();
 			byte[] DecryptedArray = Convert.FromBase64String(encryptedString);
-			using (System.IO.MemoryStream MyMemoryStream = new System.IO.MemoryStream(DecryptedArray))
-			using (System.Security.Cryptography.CryptoStream MyCryptoStream = new System.Security.Cryptography.CryptoStream(MyMemoryStream, DES.CreateDecryptor(m_Key, m_IV), System.Security.Cryptography.CryptoStreamMode.Read))
-			using (System.IO.StreamReader MyStreamReader = new System.IO.StreamReader(MyCryptoStream))
+			try
 			{
-				try
+				using (System.IO.MemoryStream MyMemoryStream = new System.IO.MemoryStream(DecryptedArray))
+				using (System.Security.Cryptography.CryptoStream MyCryptoStream = new System.Security.Cryptography.CryptoStream(MyMemoryStream, DES.CreateDecryptor(m_Key, m_IV), System.Security.Cryptography.CryptoStreamMode.Read))
+				using (System.IO.StreamReader MyStreamReader = new System.IO.StreamReader(MyCryptoStream))
 				{
 					DecryptedString = MyStreamReader.ReadToEnd();
 				}
-				catch (Exception)
-				{ // eat errors - we might be using this for obsfucated value that directly contain values and might be bogus - we do not want to bail in this case
-				} 
+			}
+			catch (Exception)
+			{ // eat errors - we might be using this for obsfucated value that directly contain values and might be bogus - we do not want to bail in this case (closing the streams included)
 			}
 			return DecryptedString;
 		}
@@ -298,6 +298,8 @@ namespace Jalteren.Helpers
 		private WinAPIHelpers()
 		{
 		}
+
+		public const int SW_SHOWNORMAL = 1;
 
 		[System.Runtime.InteropServices.DllImport("shell32.dll")]
 		public static extern int ShellExecute(IntPtr hwnd, string operation,string file,string parameters,string directory,IntPtr showCmd);

@@ -368,7 +368,8 @@ namespace Jalteren.ZalbeRo
                                                 if (shapeType == ESRIShapeType.Point_Z)
                                                 {
                                                     dZ = m_brSHP.ReadDouble();
-                                                    dM = m_brSHP.ReadDouble();
+                                                    if (RecordHolds(36))
+                                                        dM = m_brSHP.ReadDouble();
                                                 }
 
                                                 if (shapeType == ESRIShapeType.Point_M)
@@ -415,15 +416,6 @@ namespace Jalteren.ZalbeRo
                                                     double dY = m_brSHP.ReadDouble();
                                                     double dZ = 0;
                                                     double dM = 0;
-                                                    if (shapeType == ESRIShapeType.Multipoint_M)
-                                                    {
-                                                        dM = m_brSHP.ReadDouble();
-                                                    }
-                                                    if (shapeType == ESRIShapeType.Multipoint_Z)
-                                                    {
-                                                        dZ = m_brSHP.ReadDouble();
-                                                        dM = m_brSHP.ReadDouble();
-                                                    }
 
                                                     // Convert coordinates to Latitude and Longitude
                                                     ConvertPoint(ref dX, ref dY, ref dZ);
@@ -433,7 +425,9 @@ namespace Jalteren.ZalbeRo
 
                                                     m_dtAttributes.Rows[index - 1]["lanroviaKey"] = p.ID;
                                                 }
-                                                if (shapeType == ESRIShapeType.Multipoint_M)
+                                                // the record's own points, for its Z and M arrays
+                                                int firstPoint = points.Count - nPoints;
+                                                if (shapeType == ESRIShapeType.Multipoint_M && RecordHolds(56L + 24L * nPoints))
                                                 {
                                                     // Measure range
                                                     double dMMin = m_brSHP.ReadDouble();
@@ -443,7 +437,7 @@ namespace Jalteren.ZalbeRo
                                                     for (int inner = 0; inner < nPoints; inner++)
                                                     {
                                                         double dM = m_brSHP.ReadDouble();
-                                                        Point p = (Point)points.ObjectList[inner];
+                                                        Point p = (Point)points.ObjectList[firstPoint + inner];
                                                         p.Measure = dM;
                                                     }
                                                 }
@@ -458,10 +452,13 @@ namespace Jalteren.ZalbeRo
                                                     for (int inner = 0; inner < nPoints; inner++)
                                                     {
                                                         double dZ = m_brSHP.ReadDouble();
-                                                        Point p = (Point)points.ObjectList[inner];
+                                                        Point p = (Point)points.ObjectList[firstPoint + inner];
                                                         p.Altitude = dZ;
                                                     }
+                                                }
 
+                                                if (shapeType == ESRIShapeType.Multipoint_Z && RecordHolds(72L + 32L * nPoints))
+                                                {
                                                     // Measure range
                                                     double dMMin = m_brSHP.ReadDouble();
                                                     double dMMax = m_brSHP.ReadDouble();
@@ -470,7 +467,7 @@ namespace Jalteren.ZalbeRo
                                                     for (int inner = 0; inner < nPoints; inner++)
                                                     {
                                                         double dM = m_brSHP.ReadDouble();
-                                                        Point p = (Point)points.ObjectList[inner];
+                                                        Point p = (Point)points.ObjectList[firstPoint + inner];
                                                         p.Measure = dM;
                                                     }
                                                 }
@@ -563,48 +560,55 @@ namespace Jalteren.ZalbeRo
                                             lineList.Add(line);
                                         }
 
+                                        // the record's own points, all its parts, for its Z and M arrays
+                                        List<ImportObject> recordPoints = new List<ImportObject>();
                                         foreach (Line line in lineList)
                                         {
-                                            if (shapeType == ESRIShapeType.Polyline_M)
-                                            {
-                                                // Measure Range
-                                                double dMMin = m_brSHP.ReadDouble();
-                                                double dMMax = m_brSHP.ReadDouble();
+                                            recordPoints.AddRange(line.Points.ObjectList);
+                                        }
 
-                                                // Measure value array
-                                                for (int inner = 0; inner < nPoints; inner++)
-                                                {
-                                                    double dM = m_brSHP.ReadDouble();
-                                                    Point p = (Point)line.Points.ObjectList[inner];
-                                                    p.Measure = dM;
-                                                }
+                                        if (shapeType == ESRIShapeType.Polyline_M && RecordHolds(60L + 4L * nParts + 24L * nPoints))
+                                        {
+                                            // Measure Range
+                                            double dMMin = m_brSHP.ReadDouble();
+                                            double dMMax = m_brSHP.ReadDouble();
+
+                                            // Measure value array
+                                            for (int inner = 0; inner < nPoints; inner++)
+                                            {
+                                                double dM = m_brSHP.ReadDouble();
+                                                Point p = (Point)recordPoints[inner];
+                                                p.Measure = dM;
                                             }
+                                        }
 
-                                            if (shapeType == ESRIShapeType.Polyline_Z)
+                                        if (shapeType == ESRIShapeType.Polyline_Z)
+                                        {
+                                            // Z-value range
+                                            double dZMin = m_brSHP.ReadDouble();
+                                            double dZMax = m_brSHP.ReadDouble();
+
+                                            // Z-value array
+                                            for (int inner = 0; inner < nPoints; inner++)
                                             {
-                                                // Z-value range
-                                                double dZMin = m_brSHP.ReadDouble();
-                                                double dZMax = m_brSHP.ReadDouble();
+                                                double dZ = m_brSHP.ReadDouble();
+                                                Point p = (Point)recordPoints[inner];
+                                                p.Altitude = dZ;
+                                            }
+                                        }
 
-                                                // Z-value array
-                                                for (int inner = 0; inner < nPoints; inner++)
-                                                {
-                                                    double dZ = m_brSHP.ReadDouble();
-                                                    Point p = (Point)line.Points.ObjectList[inner];
-                                                    p.Altitude = dZ;
-                                                }
+                                        if (shapeType == ESRIShapeType.Polyline_Z && RecordHolds(76L + 4L * nParts + 32L * nPoints))
+                                        {
+                                            // Measure range
+                                            double dMMin = m_brSHP.ReadDouble();
+                                            double dMMax = m_brSHP.ReadDouble();
 
-                                                // Measure range
-                                                double dMMin = m_brSHP.ReadDouble();
-                                                double dMMax = m_brSHP.ReadDouble();
-
-                                                // Measure value array
-                                                for (int inner = 0; inner < nPoints; inner++)
-                                                {
-                                                    double dM = m_brSHP.ReadDouble();
-                                                    Point p = (Point)line.Points.ObjectList[inner];
-                                                    p.Measure = dM;
-                                                }
+                                            // Measure value array
+                                            for (int inner = 0; inner < nPoints; inner++)
+                                            {
+                                                double dM = m_brSHP.ReadDouble();
+                                                Point p = (Point)recordPoints[inner];
+                                                p.Measure = dM;
                                             }
                                         }
 
@@ -698,48 +702,55 @@ namespace Jalteren.ZalbeRo
                                             regionList.Add(region);
                                         }
 
+                                        // the record's own points, all its parts, for its Z and M arrays
+                                        List<ImportObject> recordPoints = new List<ImportObject>();
                                         foreach (Region region in regionList)
                                         {
-                                            if (shapeType == ESRIShapeType.Polygon_M)
-                                            {
-                                                // Measure Range
-                                                double dMMin = m_brSHP.ReadDouble();
-                                                double dMMax = m_brSHP.ReadDouble();
+                                            recordPoints.AddRange(region.Points.ObjectList);
+                                        }
 
-                                                // Measure value array
-                                                for (int inner = 0; inner < nPoints; inner++)
-                                                {
-                                                    double dM = m_brSHP.ReadDouble();
-                                                    Point p = (Point)region.Points.ObjectList[inner];
-                                                    p.Measure = dM;
-                                                }
+                                        if (shapeType == ESRIShapeType.Polygon_M && RecordHolds(60L + 4L * nParts + 24L * nPoints))
+                                        {
+                                            // Measure Range
+                                            double dMMin = m_brSHP.ReadDouble();
+                                            double dMMax = m_brSHP.ReadDouble();
+
+                                            // Measure value array
+                                            for (int inner = 0; inner < nPoints; inner++)
+                                            {
+                                                double dM = m_brSHP.ReadDouble();
+                                                Point p = (Point)recordPoints[inner];
+                                                p.Measure = dM;
                                             }
+                                        }
 
-                                            if (shapeType == ESRIShapeType.Polygon_Z)
+                                        if (shapeType == ESRIShapeType.Polygon_Z)
+                                        {
+                                            // Z-value range
+                                            double dZMin = m_brSHP.ReadDouble();
+                                            double dZMax = m_brSHP.ReadDouble();
+
+                                            // Z-value array
+                                            for (int inner = 0; inner < nPoints; inner++)
                                             {
-                                                // Z-value range
-                                                double dZMin = m_brSHP.ReadDouble();
-                                                double dZMax = m_brSHP.ReadDouble();
+                                                double dZ = m_brSHP.ReadDouble();
+                                                Point p = (Point)recordPoints[inner];
+                                                p.Altitude = dZ;
+                                            }
+                                        }
 
-                                                // Z-value array
-                                                for (int inner = 0; inner < nPoints; inner++)
-                                                {
-                                                    double dZ = m_brSHP.ReadDouble();
-                                                    Point p = (Point)region.Points.ObjectList[inner];
-                                                    p.Altitude = dZ;
-                                                }
+                                        if (shapeType == ESRIShapeType.Polygon_Z && RecordHolds(76L + 4L * nParts + 32L * nPoints))
+                                        {
+                                            // Measure range
+                                            double dMMin = m_brSHP.ReadDouble();
+                                            double dMMax = m_brSHP.ReadDouble();
 
-                                                // Measure range
-                                                double dMMin = m_brSHP.ReadDouble();
-                                                double dMMax = m_brSHP.ReadDouble();
-
-                                                // Measure value array
-                                                for (int inner = 0; inner < nPoints; inner++)
-                                                {
-                                                    double dM = m_brSHP.ReadDouble();
-                                                    Point p = (Point)region.Points.ObjectList[inner];
-                                                    p.Measure = dM;
-                                                }
+                                            // Measure value array
+                                            for (int inner = 0; inner < nPoints; inner++)
+                                            {
+                                                double dM = m_brSHP.ReadDouble();
+                                                Point p = (Point)recordPoints[inner];
+                                                p.Measure = dM;
                                             }
                                         }
 
@@ -795,7 +806,7 @@ namespace Jalteren.ZalbeRo
         {
             try
             {
-                ProLatDLL.ProLatSetFilePath(IOFunctions.AppPath + "ProLatDLL");
+                ProLatDLL.ProLatSetFilePath(GeneralFunctions.AppPath + "ProLatDLL");
                 m_DestCoordHandle = ProLatDLL.ProLatDefineLatLong("WGS84");
 
                 string prjFileName = Path.ChangeExtension(m_shpFileName, ".prj");

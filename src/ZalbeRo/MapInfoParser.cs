@@ -6,7 +6,6 @@ using System.Data;
 using System.Text;
 using System.Windows.Forms;
 using System.Collections.Generic;
-using Jalteren.RwPlatformIndependence;
 using Jalteren.Helpers;
 using Jalteren.ZalbeRo.Properties;
 
@@ -240,7 +239,7 @@ namespace Jalteren.ZalbeRo
                         {
                             int numLines = Int32.Parse(words[2]);
 
-                            for (int i = 1; i < numLines; i++)
+                            for (int i = 1; i <= numLines; i++)
                             {
                                 m_LineIndex++;
 
@@ -654,12 +653,10 @@ namespace Jalteren.ZalbeRo
                             }
                             else
                             {
-                                string nextString = words[j + 1];
-                                while (!nextString.StartsWith("\""))
+                                while (!columnValue.EndsWith("\""))
                                 {
-                                    columnValue += delimiter + nextString;
                                     j++;
-                                    nextString = words[j + 1];
+                                    columnValue += delimiter + words[j];
                                 }
 
                                 columnValues.Add(columnValue);
@@ -708,7 +705,7 @@ namespace Jalteren.ZalbeRo
                 int lineIndex = m_LineIndex;
                 m_LineIndex = 0;
 
-                ProLatDLL.ProLatSetFilePath(IOFunctions.AppPath + "ProLatDLL");
+                ProLatDLL.ProLatSetFilePath(GeneralFunctions.AppPath + "ProLatDLL");
 
                 m_DestCoordHandle = ProLatDLL.ProLatDefineLatLong("WGS84");
 
