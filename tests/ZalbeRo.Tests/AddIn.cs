@@ -11,7 +11,7 @@ namespace ZalbeRo.Tests
 	/// <summary>
 	/// Connects the add-in to a stand-in MapPoint application, as the host does, and drives its
 	/// forms: each message box that opens is closed and its text kept in Messages; each other
-	/// dialog is handed to OnDialog.
+	/// dialog is handed to OnDialog each time it shows.
 	/// </summary>
 	internal sealed class AddIn : IDisposable
 	{
@@ -37,6 +37,7 @@ namespace ZalbeRo.Tests
 
 		private void Tick()
 		{
+			m_Handed.RemoveWhere(form => form.IsDisposed || !form.Visible);
 			foreach (Form form in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToList())
 			{
 				if (form.GetType().Name == "MessageBoxForm")
@@ -45,7 +46,11 @@ namespace ZalbeRo.Tests
 					form.Close();
 				}
 				else if (form.Modal && OnDialog != null && m_Handed.Add(form))
-					OnDialog(form);
+				{
+					// posted, so that the dialogs it opens get ticks of their own
+					Form dialog = form;
+					form.BeginInvoke(new MethodInvoker(delegate { OnDialog(dialog); }));
+				}
 			}
 		}
 
