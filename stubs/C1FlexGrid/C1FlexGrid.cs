@@ -80,12 +80,13 @@ namespace C1.Win.C1FlexGrid
 			}
 
 			/// <summary>
-			/// The height of a row, in pixels.
+			/// The height of a row, in pixels; never lower than its text needs, since the
+			/// DataGridView draws no text in a row too low for it.
 			/// </summary>
 			public int DefaultSize
 			{
 				get { return m_Grid.RowTemplate.Height; }
-				set { m_Grid.RowTemplate.Height = value; }
+				set { m_Grid.RowTemplate.Height = System.Math.Max(value, m_Grid.Font.Height + 5); }
 			}
 		}
 	}
