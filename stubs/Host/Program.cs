@@ -65,7 +65,6 @@ namespace MapPointHost
 			Controls.Add(lstObjects);
 			Controls.Add(menu);
 			MainMenuStrip = menu;
-			Activated += delegate { RefreshObjects(); };
 		}
 
 		private void Run(MapPoint.Command command)

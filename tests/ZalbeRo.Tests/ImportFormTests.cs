@@ -111,7 +111,7 @@ namespace ZalbeRo.Tests
 		[Fact]
 		public void CloseDuringAnImportStopsIt()
 		{
-			const int regionCount = 2000;
+			const int regionCount = 100;
 			string fileName = Path.Combine(Path.GetTempPath(), "ZalbeRo.Tests.many.mif");
 			StringBuilder mif = new StringBuilder("Version 300\nCoordSys Earth Projection 1, 104\nColumns 0\nData\n");
 			for (int i = 0; i < regionCount; i++)
@@ -119,7 +119,7 @@ namespace ZalbeRo.Tests
 			File.WriteAllText(fileName, mif.ToString());
 			using (AddIn addIn = new AddIn())
 			using (ImportForm form = new ImportForm())
-			using (Timer close = new Timer { Interval = 10 })
+			using (Timer close = new Timer { Interval = 1 })
 			{
 				addIn.OnDialog = dialog =>
 				{
