@@ -189,6 +189,16 @@ int ProLatDefineCustom(int handle)
 	return handle;
 }
 
+/* Builds the definition; on failure frees the handle, keeping the error number, and returns 0. */
+static int define_or_close(int handle)
+{
+	if (ProLatDefineCustom(handle) != handle) {
+		ProLatClose(handle);
+		return 0;
+	}
+	return handle;
+}
+
 int ProLatDefineLatLong(const char *datum)
 {
 	char param[256];
@@ -200,11 +210,7 @@ int ProLatDefineLatLong(const char *datum)
 		snprintf(param, sizeof(param), "datum=%s", datum);
 		ProLatCustomAdd(handle, param);
 	}
-	if (ProLatDefineCustom(handle) != handle) {
-		ProLatClose(handle);	/* keeps the error number */
-		return 0;
-	}
-	return handle;
+	return define_or_close(handle);
 }
 
 /* State Plane zone by FIPS code, from PROJ's init files nad27 and nad83. */
@@ -230,11 +236,7 @@ int ProLatDefineSPCS(const char *datum, int zone, const char *units)
 		snprintf(param, sizeof(param), "units=%s", units);
 		ProLatCustomAdd(handle, param);
 	}
-	if (ProLatDefineCustom(handle) != handle) {
-		ProLatClose(handle);	/* keeps the error number */
-		return 0;
-	}
-	return handle;
+	return define_or_close(handle);
 }
 
 int ProLatTransform(int src, int dst, double *x, double *y, double *z, int count)
