@@ -31,11 +31,6 @@ namespace MapPoint
 			m_Map = map;
 		}
 
-		public int Count
-		{
-			get { return m_List.Count; }
-		}
-
 		/// <summary>
 		/// Imports a tab-delimited text file as a new dataset named after the file. Throws when the
 		/// file can't be read.
@@ -112,7 +107,7 @@ namespace MapPoint
 			Pushpin pushpin = null;
 			double latitude, longitude;
 			if (TryGetNumber(values, FieldIndex("Latitude"), out latitude) && TryGetNumber(values, FieldIndex("Longitude"), out longitude))
-				pushpin = new Pushpin(m_Map, this, values[0], new Location(latitude, longitude, 0));
+				pushpin = new Pushpin(m_Map, this, values[0], new Location(latitude, longitude));
 			m_Records.Add(values);
 			m_Pushpins.Add(pushpin);
 		}
@@ -165,11 +160,6 @@ namespace MapPoint
 	public class Fields : IEnumerable
 	{
 		private List<Field> m_List = new List<Field>();
-
-		public int Count
-		{
-			get { return m_List.Count; }
-		}
 
 		/// <summary>
 		/// A field by its name, or null.

@@ -50,7 +50,7 @@ namespace MapPoint
 
 		public Location GetLocation(double Latitude, double Longitude, double Altitude)
 		{
-			return new Location(Latitude, Longitude, Altitude);
+			return new Location(Latitude, Longitude);
 		}
 
 		internal void Select(object newSelection)
@@ -64,16 +64,14 @@ namespace MapPoint
 
 	public class Location
 	{
-		internal Location(double latitude, double longitude, double altitude)
+		internal Location(double latitude, double longitude)
 		{
 			Latitude = latitude;
 			Longitude = longitude;
-			Altitude = altitude;
 		}
 
 		public double Latitude { get; private set; }
 		public double Longitude { get; private set; }
-		public double Altitude { get; private set; }
 	}
 
 	public class Shapes : IEnumerable
@@ -84,11 +82,6 @@ namespace MapPoint
 		internal Shapes(Map map)
 		{
 			m_Map = map;
-		}
-
-		public int Count
-		{
-			get { return m_List.Count; }
 		}
 
 		public Shape AddShape(GeoAutoShapeType Type, Location Center, double Width, double Height)
