@@ -65,6 +65,7 @@ namespace Jalteren.ZalbeRo
 
 			SolidBrush b = new SolidBrush(m_CenterColor);
 			g.FillRectangle(b, cr);
+			b.Dispose();
 			Pen p = new Pen(Color.Black);
 			g.DrawRectangle(p, cr);
 
@@ -79,22 +80,25 @@ namespace Jalteren.ZalbeRo
 			startPoint = new System.Drawing.Point(r.Width - 7, r.Height / 2);
 			endPoint = new System.Drawing.Point(r.Width - 7, r.Height / 2 + 1);
 			g.DrawLine(p, startPoint, endPoint);
+			p.Dispose();
 				
 			p = new Pen(SystemColors.ControlDark);
 			startPoint = new System.Drawing.Point(r.Width - 12, 4);
 			endPoint = new System.Drawing.Point(r.Width - 12, r.Height - 5);
 			g.DrawLine(p, startPoint, endPoint);
+			p.Dispose();
 
 			p = new Pen(SystemColors.ControlLightLight);
 			startPoint = new System.Drawing.Point(r.Width - 11, 4);
 			endPoint = new System.Drawing.Point(r.Width - 11, r.Height - 5);
 			g.DrawLine(p, startPoint, endPoint);
+			p.Dispose();
 		}
 
 		private void OnClick(object sender, EventArgs e)
 		{
 			ColorButton cb = (ColorButton) sender;
-			System.Drawing.Point pt = new System.Drawing.Point(cb.Left, cb.Top + cb.Height);
+			System.Drawing.Point pt = new System.Drawing.Point(0, cb.Height);
 			pt = PointToScreen(pt);
 			Color c = Color.Empty;
 

@@ -135,6 +135,8 @@ namespace Jalteren.ZalbeRo
                             break;
                     }
 
+                    CleanUpPointConverter();
+
                     if (objects != null)
                     {
                         if (objects.Count == 0)
@@ -153,8 +155,6 @@ namespace Jalteren.ZalbeRo
                             objects.dtAttributes = m_dtAttributes;
                         }
                     }
-
-                    CleanUpPointConverter();
 
                     if (m_Errors.Length != 0)
                     {
@@ -384,7 +384,8 @@ namespace Jalteren.ZalbeRo
                                                 Point p = new Point(index, dX, dY, dZ, dM);
                                                 points.Add(p);
 
-                                                m_dtAttributes.Rows[index - 1]["lanroviaKey"] = p.ID;
+                                                if (index <= m_dtAttributes.Rows.Count)
+                                                    m_dtAttributes.Rows[index - 1]["lanroviaKey"] = p.ID;
                                             }
                                             #endregion
                                             break;
@@ -423,7 +424,8 @@ namespace Jalteren.ZalbeRo
                                                     Point p = new Point(index, dX, dY, dZ, dM);
                                                     points.Add(p);
 
-                                                    m_dtAttributes.Rows[index - 1]["lanroviaKey"] = p.ID;
+                                                    if (index <= m_dtAttributes.Rows.Count)
+                                                        m_dtAttributes.Rows[index - 1]["lanroviaKey"] = p.ID;
                                                 }
                                                 // the record's own points, for its Z and M arrays
                                                 int firstPoint = points.Count - nPoints;

@@ -130,6 +130,9 @@ namespace Jalteren.ZalbeRo
                     PropertyInfo[] pis = parentObj.GetType().GetProperties();
                     foreach (PropertyInfo pi in pis)
                     {
+                        // an indexer has no one value to compare
+                        if (pi.GetIndexParameters().Length != 0)
+                            continue;
                         string fieldName = pi.Name;
                         object fieldValue = pi.GetValue(parentObj, null);
                         bool isArray = pi.PropertyType.IsArray;
@@ -159,13 +162,14 @@ namespace Jalteren.ZalbeRo
                 {
                     foundObject = parentObj;
                 }
-                else if (isArray == true)
+                else if (isArray == true && fieldValue != null)
                 {
                     // Recurses into each array element through the public overload, searching that
-                    // element's own members.
+                    // element's own members; null elements have none.
                     foreach (object objField in (Array)fieldValue)
                     {
-                        foundObject = FindObject(objField, objectType, propertyName, propertyValue);
+                        if (objField != null)
+                            foundObject = FindObject(objField, objectType, propertyName, propertyValue);
                         if (foundObject != null)
                             break;
                     }
@@ -192,12 +196,18 @@ namespace Jalteren.ZalbeRo
                     //First update the properties
                     foreach (PropertyInfo pi in sourceObj.GetType().GetProperties())
                     {
+                        // read-only properties can't be set, nor indexers read without an index
+                        if (!pi.CanWrite || pi.GetIndexParameters().Length != 0)
+                            continue;
                         object piValue = pi.GetValue(sourceObj, null);
                         pi.SetValue(targetObj, piValue, null);
                     }
                     //Next update the fields
                     foreach (FieldInfo fi in sourceObj.GetType().GetFields())
                     {
+                        // constants can't be set
+                        if (fi.IsLiteral)
+                            continue;
                         object fiValue = fi.GetValue(sourceObj);
                         fi.SetValue(targetObj, fiValue);
                     }
@@ -324,13 +334,14 @@ namespace Jalteren.ZalbeRo
                     sbSQL.Append("]");
 
                     OleDbDataAdapter da = new OleDbDataAdapter(sbSQL.ToString(), sbConnection.ToString());
-                    // Fill appends rows to dtDest. Any failure is caught without a message, so the
-                    // caller gets back an unchanged or partly filled table.
+                    // Fill appends rows to dtDest. A failure is shown, and the caller gets back an
+                    // unchanged or partly filled table.
                     da.Fill(dtDest);
                 }
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                GeneralFunctions.HandleError(ex);
             }
         }
 

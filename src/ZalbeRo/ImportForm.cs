@@ -575,23 +575,24 @@ namespace Jalteren.ZalbeRo {
 		private void btnBrowse_Click(object sender, EventArgs e)
 		{
 			try {
-				OpenFileDialog dlg = new OpenFileDialog();
-				dlg.AddExtension = true;
-				dlg.CheckFileExists = true;
-				dlg.CheckPathExists = true;
-				dlg.Multiselect = true;
-				dlg.Filter = "ESRI Shapefiles (*.shp)|*.shp|MapInfo Data Files (*.mif)|*.mif|All Files (*.*)|*.*";
+				using (OpenFileDialog dlg = new OpenFileDialog()) {
+					dlg.AddExtension = true;
+					dlg.CheckFileExists = true;
+					dlg.CheckPathExists = true;
+					dlg.Multiselect = true;
+					dlg.Filter = "ESRI Shapefiles (*.shp)|*.shp|MapInfo Data Files (*.mif)|*.mif|All Files (*.*)|*.*";
 
-				GeneralFunctions.SetPath(dlg, this.txtSourceFilename);
-				if(dlg.ShowDialog() == DialogResult.OK) {
-					this.txtSourceFilename.Text = string.Empty;
-					foreach (string filename in dlg.FileNames) {
-						this.txtSourceFilename.Text += filename + '|';
-					} //foreach filename
-					if (this.txtSourceFilename.Text.Length > 0) {
-						this.txtSourceFilename.Text = this.txtSourceFilename.Text.Substring(0, this.txtSourceFilename.Text.Length - 1);
-					}
-				} //if ok
+					GeneralFunctions.SetPath(dlg, this.txtSourceFilename);
+					if(dlg.ShowDialog() == DialogResult.OK) {
+						this.txtSourceFilename.Text = string.Empty;
+						foreach (string filename in dlg.FileNames) {
+							this.txtSourceFilename.Text += filename + '|';
+						} //foreach filename
+						if (this.txtSourceFilename.Text.Length > 0) {
+							this.txtSourceFilename.Text = this.txtSourceFilename.Text.Substring(0, this.txtSourceFilename.Text.Length - 1);
+						}
+					} //if ok
+				} //using dlg
 			} //try
 			catch(System.Exception ex) {
 				GeneralFunctions.HandleError(ex);

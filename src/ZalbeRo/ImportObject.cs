@@ -288,7 +288,9 @@ namespace Jalteren.ZalbeRo
                     if (m_dtAttributes.Columns.Count > 0)
                     {
                         MapPoint.DataSet MpDataSet = RenderAttributes(map);
-                        MpDataSet.ZoomTo();
+                        // null when RenderAttributes failed and has reported it
+                        if (MpDataSet != null)
+                            MpDataSet.ZoomTo();
                         GeneralFunctions.ReleaseComObject(MpDataSet);
                     }
                     #endregion

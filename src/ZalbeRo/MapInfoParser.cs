@@ -3,6 +3,7 @@
 using System;
 using System.IO;
 using System.Data;
+using System.Globalization;
 using System.Text;
 using System.Windows.Forms;
 using System.Collections.Generic;
@@ -191,8 +192,8 @@ namespace Jalteren.ZalbeRo
 
                     if (words[0].ToLower() == MapInfoShapeType.Point)
                     {
-                        double longitude = Double.Parse(words[1]);
-                        double latitude = Double.Parse(words[2]);
+                        double longitude = Double.Parse(words[1], CultureInfo.InvariantCulture);
+                        double latitude = Double.Parse(words[2], CultureInfo.InvariantCulture);
                         double z = 0;
 
                         ConvertPoint(ref longitude, ref latitude, ref z);
@@ -238,6 +239,8 @@ namespace Jalteren.ZalbeRo
                         if (words[1].ToLower() == "multiple")
                         {
                             int numLines = Int32.Parse(words[2]);
+                            // the sections are parts of one object, as a region's are
+                            string lineID = System.Guid.NewGuid().ToString();
 
                             for (int i = 1; i <= numLines; i++)
                             {
@@ -247,7 +250,7 @@ namespace Jalteren.ZalbeRo
                                 words = textLine.Trim().Split(' ');
                                 int nPoints = Int32.Parse(words[0]);
 
-                                Line line = new Line(m_RecordIndex);
+                                Line line = new Line(lineID, m_RecordIndex, i - 1);
                                 for (int j = 0; j < nPoints; j++)
                                 {
                                     m_LineIndex++;
@@ -255,8 +258,8 @@ namespace Jalteren.ZalbeRo
                                     textLine = m_TextLines[m_LineIndex];
                                     words = textLine.Trim().Split(' ');
 
-                                    double longitude = Double.Parse(words[0]);
-                                    double latitude = Double.Parse(words[1]);
+                                    double longitude = Double.Parse(words[0], CultureInfo.InvariantCulture);
+                                    double latitude = Double.Parse(words[1], CultureInfo.InvariantCulture);
                                     double z = 0;
 
                                     ConvertPoint(ref longitude, ref latitude, ref z);
@@ -289,8 +292,8 @@ namespace Jalteren.ZalbeRo
                                 textLine = m_TextLines[m_LineIndex];
                                 words = textLine.Trim().Split(' ');
 
-                                double longitude = Double.Parse(words[0]);
-                                double latitude = Double.Parse(words[1]);
+                                double longitude = Double.Parse(words[0], CultureInfo.InvariantCulture);
+                                double latitude = Double.Parse(words[1], CultureInfo.InvariantCulture);
                                 double z = 0;
 
                                 ConvertPoint(ref longitude, ref latitude, ref z);
@@ -358,8 +361,8 @@ namespace Jalteren.ZalbeRo
                                 textLine = m_TextLines[m_LineIndex];
                                 words = textLine.Trim().Split(' ');
 
-                                double longitude = Double.Parse(words[0]);
-                                double latitude = Double.Parse(words[1]);
+                                double longitude = Double.Parse(words[0], CultureInfo.InvariantCulture);
+                                double latitude = Double.Parse(words[1], CultureInfo.InvariantCulture);
                                 double z = 0;
 
                                 ConvertPoint(ref longitude, ref latitude, ref z);
@@ -414,10 +417,10 @@ namespace Jalteren.ZalbeRo
                     {
                         if (words.Length >= 4)
                         {
-                            double x1 = Double.Parse(words[1]);
-                            double y1 = Double.Parse(words[2]);
-                            double x2 = Double.Parse(words[3]);
-                            double y2 = Double.Parse(words[4]);
+                            double x1 = Double.Parse(words[1], CultureInfo.InvariantCulture);
+                            double y1 = Double.Parse(words[2], CultureInfo.InvariantCulture);
+                            double x2 = Double.Parse(words[3], CultureInfo.InvariantCulture);
+                            double y2 = Double.Parse(words[4], CultureInfo.InvariantCulture);
                             double z = 0;
 
                             ConvertPoint(ref x1, ref y1, ref z);
@@ -647,17 +650,19 @@ namespace Jalteren.ZalbeRo
 
                         if (columnValue.StartsWith("\""))
                         {
-                            if (columnValue.EndsWith("\""))
+                            if (columnValue.Length > 1 && columnValue.EndsWith("\""))
                             {
                                 columnValues.Add(columnValue);
                             }
                             else
                             {
-                                while (!columnValue.EndsWith("\""))
+                                // on to the closing quote; a lone quote opens a value that begins with the delimiter
+                                do
                                 {
                                     j++;
                                     columnValue += delimiter + words[j];
                                 }
+                                while (!columnValue.EndsWith("\""));
 
                                 columnValues.Add(columnValue);
                             }
@@ -754,6 +759,7 @@ namespace Jalteren.ZalbeRo
                                 break;
                             }
                             case "tmerc":
+                            case "merc":
                             {
                                 SetProjection_tmerc(typeLine);
                                 break;
@@ -968,9 +974,10 @@ namespace Jalteren.ZalbeRo
             }
         }
 
+        // also Mercator, whose parameters stand in the same places
         private void SetProjection_tmerc(string textLine)
         {
-            m_SourceCoordHandle = ProLatDLL.ProLatCustomAdd(0, "proj=tmerc");
+            m_SourceCoordHandle = ProLatDLL.ProLatCustomAdd(0, "proj=" + GetProjection(textLine));
 
             int r = 0;
 
@@ -1109,25 +1116,25 @@ namespace Jalteren.ZalbeRo
                 }
             }
 
-            // lat_2
+            // lat_1
             if (words.Length >= 9)
             {
-                string strLat2 = words[8].Replace(",", string.Empty);
-                if (strLat2.Length != 0)
+                string strLat1 = words[8].Replace(",", string.Empty);
+                if (strLat1.Length != 0)
                 {
-                    r = ProLatDLL.ProLatCustomAdd(m_SourceCoordHandle, "lat_2=" + strLat2);
+                    r = ProLatDLL.ProLatCustomAdd(m_SourceCoordHandle, "lat_1=" + strLat1);
                     if (r != m_SourceCoordHandle)
                         GetProLatErr();
                 }
             }
 
-            // k_0
+            // lat_2
             if (words.Length >= 10)
             {
-                string strK0 = words[9].Replace(",", string.Empty);
-                if (strK0.Length != 0)
+                string strLat2 = words[9].Replace(",", string.Empty);
+                if (strLat2.Length != 0)
                 {
-                    r = ProLatDLL.ProLatCustomAdd(m_SourceCoordHandle, "k_0=" + strK0);
+                    r = ProLatDLL.ProLatCustomAdd(m_SourceCoordHandle, "lat_2=" + strLat2);
                     if (r != m_SourceCoordHandle)
                         GetProLatErr();
                 }

@@ -26,6 +26,15 @@ namespace Jalteren.ZalbeRo
 				m_Map.SelectionChange -= new _MapEvents_SelectionChangeEventHandler(m_Map_SelectionChange);
 		}
 
+		private void EndAppEventSink()
+		{
+			if (m_MapPointApplication == null)
+				return;
+			m_MapPointApplication.BeforeClose -= new ApplicationEvents_BeforeCloseEventHandler(m_MapPointApplication_BeforeClose);
+			m_MapPointApplication.New -= new ApplicationEvents_NewEventHandler(m_MapPointApplication_New);
+			m_MapPointApplication.Open -= new ApplicationEvents_OpenEventHandler(m_MapPointApplication_Open);
+		}
+
 		#endregion
 
 		/// <summary>

@@ -185,12 +185,14 @@ namespace Jalteren.ZalbeRo
 		private void EndEventSink()
 		{
 			EndMapEventSink();
+			EndAppEventSink();
 		}
 
 		private void OnShapeSelected(object selectedObject)
 		{
 			try
 			{
+				GeneralFunctions.ReleaseComObject(m_SelectedObject);
 				m_SelectedObject = selectedObject;
 
 				RefreshDisplay();
@@ -219,7 +221,7 @@ namespace Jalteren.ZalbeRo
 						{
 							DataRow newRow = dtProps.NewRow();
 							newRow[0] = fieldName;
-							newRow[1] = fld.Value.ToString();
+							newRow[1] = Convert.ToString(fld.Value);
 
 							dtProps.Rows.Add(newRow);
 						}

@@ -241,6 +241,8 @@ namespace Jalteren.ZalbeRo
 			catch (System.Exception ex)
 			{
 				GeneralFunctions.HandleError(ex);
+				// btnOK's own DialogResult would close the dialog
+				this.DialogResult = DialogResult.None;
 			}
 			finally
 			{

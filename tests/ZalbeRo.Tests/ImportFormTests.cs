@@ -17,13 +17,19 @@ namespace ZalbeRo.Tests
 	{
 		/// <summary>
 		/// Clicks the colour button and, in its palette, the button that chooses the colour (or
-		/// the top button, for Color.Empty).
+		/// the top button, for Color.Empty); the palette opens just below the button.
 		/// </summary>
 		private static void ChooseColor(AddIn addIn, ImportForm form, string button, Color color)
 		{
-			addIn.OnDialog = palette => palette.Controls.Cast<Button>()
-				.First(choice => color.IsEmpty ? choice.Text.Length > 0 : choice.BackColor == color).PerformClick();
-			AddIn.Get<ColorButton>(form, button).PerformClick();
+			System.Drawing.Point shownAt = System.Drawing.Point.Empty;
+			addIn.OnDialog = palette =>
+			{
+				shownAt = palette.Location;
+				palette.Controls.Cast<Button>().First(choice => color.IsEmpty ? choice.Text.Length > 0 : choice.BackColor == color).PerformClick();
+			};
+			ColorButton colorButton = AddIn.Get<ColorButton>(form, button);
+			colorButton.PerformClick();
+			Assert.Equal(colorButton.PointToScreen(new System.Drawing.Point(0, colorButton.Height)), shownAt);
 		}
 
 		[Fact]

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Jalteren.ZalbeRo.Properties;
@@ -68,8 +69,15 @@ namespace ZalbeRo.Tests
 			{
 				addIn.Import("points.shp");
 				addIn.Import("multipoints.shp");
+				// without its .dbf a point file has no dataset to show
+				string noDbf = Path.Combine(Path.GetTempPath(), "ZalbeRo.Tests", "nodbf.shp");
+				Directory.CreateDirectory(Path.GetDirectoryName(noDbf));
+				File.Copy(Data.Path("points.shp"), noDbf, true);
+				File.Copy(Data.Path("points.shx"), Path.ChangeExtension(noDbf, ".shx"), true);
+				addIn.Import(noDbf);
 
 				Assert.Empty(addIn.Messages);
+				Assert.Equal(2, addIn.Map.DataSets.Cast<MapPoint.DataSet>().Count());
 				Assert.Empty(addIn.Shapes);
 				var points = AddIn.Records(addIn.DataSet("points"));
 				Assert.Equal(new[] { "Alpha", "Beta" }, points.Select(record => record["NAME"]));
@@ -157,6 +165,8 @@ namespace ZalbeRo.Tests
 				AssertVertices(shapes[3], 0, 0, 1, 1, 1, 2);
 				AssertVertices(shapes[4], 5, 5, 6, 6);
 				AssertVertices(shapes[5], 7, 7, 8, 8, 7, 9);
+				Assert.Equal(new[] { "0", "1" }, new[] { shapes[4].Name.Split('|')[2], shapes[5].Name.Split('|')[2] });
+				Assert.Equal(shapes[4].Name.Split('|')[1], shapes[5].Name.Split('|')[1]);
 				var plines = AddIn.Records(addIn.DataSet("mapinfo_plines"));
 				Assert.Equal(new[] { "Road", "River, North" }, plines.Select(record => record["Name"]));
 				Assert.Equal(shapes[4].Name.Split('|')[1], plines[1]["lanroviaKey"]);
@@ -170,6 +180,23 @@ namespace ZalbeRo.Tests
 				var rects = AddIn.Records(addIn.DataSet("mapinfo_rects"));
 				Assert.Equal("Block", rects.Single()["Name"]);
 				AssertPushpin(rects[0], 50, 10);
+
+				// Lambert conformal conic with two standard parallels, and Mercator, in a culture
+				// whose decimal separator is a comma
+				CultureInfo culture = CultureInfo.CurrentCulture;
+				CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+				try
+				{
+					addIn.Import("mapinfo_lcc.mif");
+					addIn.Import("mapinfo_merc.mif");
+				}
+				finally
+				{
+					CultureInfo.CurrentCulture = culture;
+				}
+				Assert.Equal(new string[0], addIn.Messages);
+				AssertVertices(addIn.Shapes[7], 40, -100, 38, -95, 35, -90);
+				AssertVertices(addIn.Shapes[8], 40, -100, 38, -95, 35, -90);
 			}
 		}
 

@@ -77,6 +77,8 @@ namespace ZalbeRo.Tests
 				Assert.Same(viewer, Application.OpenForms.OfType<ShapePropertyViewer>().Single());
 				addIn.Connect.ShowShapePropertyViewer(true);
 				Assert.Empty(Application.OpenForms.OfType<ShapePropertyViewer>());
+				// the closed viewer no longer listens to the application
+				Assert.All(new[] { "BeforeClose", "New", "Open" }, name => Assert.Null(typeof(MapPoint.Application).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(addIn.Application)));
 				addIn.Connect.ShowShapePropertyViewer(true);
 				ShapePropertyViewer newViewer = Application.OpenForms.OfType<ShapePropertyViewer>().Single();
 				addIn.Shapes[0].Select();
