@@ -148,7 +148,7 @@ namespace Jalteren.ZalbeRo
                         {
                             if (m_dtAttributes.Columns.Count > 0)
                             {
-                                DataColumn dc = m_dtAttributes.Columns["lanroviaKey"];
+                                DataColumn dc = m_dtAttributes.Columns[GlobalValues.FieldNames.UniqueID];
                                 m_dtAttributes.Constraints.Add(new UniqueConstraint(dc, true));
                             }
 
@@ -188,7 +188,7 @@ namespace Jalteren.ZalbeRo
 
             try
             {
-                string shxFileName = Path.ChangeExtension(m_shpFileName, ".shx");
+                string shxFileName = Path.ChangeExtension(m_shpFileName, GlobalValues.FileExtensions.ESRI_SHX);
 
                 if (File.Exists(shxFileName))
                 {
@@ -385,7 +385,7 @@ namespace Jalteren.ZalbeRo
                                                 points.Add(p);
 
                                                 if (index <= m_dtAttributes.Rows.Count)
-                                                    m_dtAttributes.Rows[index - 1]["lanroviaKey"] = p.ID;
+                                                    m_dtAttributes.Rows[index - 1][GlobalValues.FieldNames.UniqueID] = p.ID;
                                             }
                                             #endregion
                                             break;
@@ -425,7 +425,7 @@ namespace Jalteren.ZalbeRo
                                                     points.Add(p);
 
                                                     if (index <= m_dtAttributes.Rows.Count)
-                                                        m_dtAttributes.Rows[index - 1]["lanroviaKey"] = p.ID;
+                                                        m_dtAttributes.Rows[index - 1][GlobalValues.FieldNames.UniqueID] = p.ID;
                                                 }
                                                 // the record's own points, for its Z and M arrays
                                                 int firstPoint = points.Count - nPoints;
@@ -616,7 +616,7 @@ namespace Jalteren.ZalbeRo
 
                                         if (index <= m_dtAttributes.Rows.Count)
                                         {
-                                            m_dtAttributes.Rows[index - 1]["lanroviaKey"] = visikey;
+                                            m_dtAttributes.Rows[index - 1][GlobalValues.FieldNames.UniqueID] = visikey;
                                         }
                                     }
                                 }
@@ -758,7 +758,7 @@ namespace Jalteren.ZalbeRo
 
                                         if (index <= m_dtAttributes.Rows.Count)
                                         {
-                                            m_dtAttributes.Rows[index - 1]["lanroviaKey"] = visikey;
+                                            m_dtAttributes.Rows[index - 1][GlobalValues.FieldNames.UniqueID] = visikey;
                                         }
                                     }
                                 }
@@ -788,9 +788,9 @@ namespace Jalteren.ZalbeRo
 
                 if (File.Exists(dbfFileName))
                 {
-                    dt.Columns.Add("lanroviaKey", typeof(System.String));
-                    dt.Columns.Add("Latitude", typeof(System.Double));
-                    dt.Columns.Add("Longitude", typeof(System.Double));
+                    dt.Columns.Add(GlobalValues.FieldNames.UniqueID, typeof(System.String));
+                    dt.Columns.Add(GlobalValues.FieldNames.Latitude, typeof(System.Double));
+                    dt.Columns.Add(GlobalValues.FieldNames.Longitude, typeof(System.Double));
                     GeneralFunctions.FillDataTableFromDBASE(ref dt, dbfFileName);
                     List<string> existingNames = Connect_Internal.obj.ExistingDatasetNames;
                     dt.TableName = VisioShapeSheetHelpers.MakeThisNameUnique(objectSetName, existingNames);
@@ -811,7 +811,7 @@ namespace Jalteren.ZalbeRo
                 ProLatDLL.ProLatSetFilePath(GeneralFunctions.AppPath + "ProLatDLL");
                 m_DestCoordHandle = ProLatDLL.ProLatDefineLatLong("WGS84");
 
-                string prjFileName = Path.ChangeExtension(m_shpFileName, ".prj");
+                string prjFileName = Path.ChangeExtension(m_shpFileName, GlobalValues.FileExtensions.ESRI_PRJ);
                 if (File.Exists(prjFileName))
                 {
                     string textLine = String.Empty;

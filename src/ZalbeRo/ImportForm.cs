@@ -580,7 +580,7 @@ namespace Jalteren.ZalbeRo {
 					dlg.CheckFileExists = true;
 					dlg.CheckPathExists = true;
 					dlg.Multiselect = true;
-					dlg.Filter = "ESRI Shapefiles (*.shp)|*.shp|MapInfo Data Files (*.mif)|*.mif|All Files (*.*)|*.*";
+					dlg.Filter = GlobalValues.importFileFilterString;
 
 					GeneralFunctions.SetPath(dlg, this.txtSourceFilename);
 					if(dlg.ShowDialog() == DialogResult.OK) {
@@ -632,7 +632,7 @@ namespace Jalteren.ZalbeRo {
 
 
 		private void ImportForm_HelpRequested(object sender, System.Windows.Forms.HelpEventArgs hlpevent) {
-			HtmlHelpFunctions.DisplayHtmlHelp(this, GeneralFunctions.AppPath + "ZalbeRo.chm", "");
+			HtmlHelpFunctions.DisplayHtmlHelp(this, GeneralFunctions.AppPath + GlobalValues.helpFileName, "");
 		} //ImportForm_HelpRequested
 
 		private void btnHelp_Click(object sender, System.EventArgs e) {

@@ -172,8 +172,8 @@ namespace Jalteren.ZalbeRo
                             // Stores the region's first point in the row. Parts share a RegionID,
                             // so each part overwrites the row and the last part rendered decides
                             // the value.
-                            dr["Latitude"] = point.Latitude;
-                            dr["Longitude"] = point.Longitude;
+                            dr[GlobalValues.FieldNames.Latitude] = point.Latitude;
+                            dr[GlobalValues.FieldNames.Longitude] = point.Longitude;
                             dr = null;
                         }
                     }
@@ -340,7 +340,7 @@ namespace Jalteren.ZalbeRo
             // instead of adding a copy each time.
             foreach (MapPoint.Symbol msymbol in map.Symbols)
             {
-                if (msymbol.Name == "blank.ico")
+                if (msymbol.Name == GlobalValues.blankSymbolName)
                 {
                     m_SymbolID = msymbol.ID;
                     blankFound = true;
@@ -351,8 +351,8 @@ namespace Jalteren.ZalbeRo
             {
                 // Loads the icon from the add-in's own folder. AppPath already ends with a
                 // separator, so plain concatenation forms the path.
-                MapPoint.Symbol msymbol = map.Symbols.Add(GeneralFunctions.AppPath + "blank.ico");
-                msymbol.Name = "blank.ico";
+                MapPoint.Symbol msymbol = map.Symbols.Add(GeneralFunctions.AppPath + GlobalValues.blankSymbolName);
+                msymbol.Name = GlobalValues.blankSymbolName;
                 m_SymbolID = msymbol.ID;
             }
         }

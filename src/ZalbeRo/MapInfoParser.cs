@@ -124,7 +124,7 @@ namespace Jalteren.ZalbeRo
                         {
                             if (m_dtAttributes.Columns.Count > 0)
                             {
-                                DataColumn c = m_dtAttributes.Columns["lanroviaKey"];
+                                DataColumn c = m_dtAttributes.Columns[GlobalValues.FieldNames.UniqueID];
                                 m_dtAttributes.Constraints.Add(new UniqueConstraint(c, true));
                             }
 
@@ -201,7 +201,7 @@ namespace Jalteren.ZalbeRo
                         Point p = new Point(m_RecordIndex, longitude, latitude);
 
                         if (m_RecordIndex < m_dtAttributes.Rows.Count)
-                            m_dtAttributes.Rows[m_RecordIndex]["lanroviaKey"] = p.ID;
+                            m_dtAttributes.Rows[m_RecordIndex][GlobalValues.FieldNames.UniqueID] = p.ID;
 
                         points.Add(p);
 
@@ -274,7 +274,7 @@ namespace Jalteren.ZalbeRo
                                 if (i == 1)
                                 { 
                                     if (m_RecordIndex < m_dtAttributes.Rows.Count)
-                                        m_dtAttributes.Rows[m_RecordIndex]["lanroviaKey"] = line.LineID;
+                                        m_dtAttributes.Rows[m_RecordIndex][GlobalValues.FieldNames.UniqueID] = line.LineID;
 
                                     m_RecordIndex++;
                                 }
@@ -304,7 +304,7 @@ namespace Jalteren.ZalbeRo
                             }
 
                             if (m_RecordIndex < m_dtAttributes.Rows.Count)
-                                m_dtAttributes.Rows[m_RecordIndex]["lanroviaKey"] = line.LineID;
+                                m_dtAttributes.Rows[m_RecordIndex][GlobalValues.FieldNames.UniqueID] = line.LineID;
 
                             lines.Add(line);
 
@@ -380,7 +380,7 @@ namespace Jalteren.ZalbeRo
                         {
                             //update the key value for the row
                             if (m_RecordIndex < m_dtAttributes.Rows.Count)
-                                m_dtAttributes.Rows[m_RecordIndex]["lanroviaKey"] = uniqueObject;
+                                m_dtAttributes.Rows[m_RecordIndex][GlobalValues.FieldNames.UniqueID] = uniqueObject;
                         }
 
                         m_RecordIndex++;
@@ -442,7 +442,7 @@ namespace Jalteren.ZalbeRo
 
                             //if the attribute data exists
                             if (m_RecordIndex < m_dtAttributes.Rows.Count)
-                                m_dtAttributes.Rows[m_RecordIndex]["lanroviaKey"] = region.RegionID;
+                                m_dtAttributes.Rows[m_RecordIndex][GlobalValues.FieldNames.UniqueID] = region.RegionID;
 
                             regions.Add(region);
 
@@ -470,16 +470,16 @@ namespace Jalteren.ZalbeRo
             {
                 int lineIndex = m_LineIndex;
 
-                string midFileName = Path.ChangeExtension(m_mifFileName, ".mid");
+                string midFileName = Path.ChangeExtension(m_mifFileName, GlobalValues.FileExtensions.MapInfo_MID);
 
                 //create the table name
                 string tableName = Path.GetFileNameWithoutExtension(m_mifFileName);
 
                 if (File.Exists(midFileName))
                 {
-                    dt.Columns.Add("lanroviaKey", typeof(string));
-                    dt.Columns.Add("Latitude", typeof(Double));
-                    dt.Columns.Add("Longitude", typeof(Double));
+                    dt.Columns.Add(GlobalValues.FieldNames.UniqueID, typeof(string));
+                    dt.Columns.Add(GlobalValues.FieldNames.Latitude, typeof(Double));
+                    dt.Columns.Add(GlobalValues.FieldNames.Longitude, typeof(Double));
 
                     FillDataTableFromMapInfoFile(ref dt, midFileName);
 

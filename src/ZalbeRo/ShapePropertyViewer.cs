@@ -211,7 +211,7 @@ namespace Jalteren.ZalbeRo
 
 				switch (fieldName)
 				{
-					case "lanroviaKey":
+					case GlobalValues.FieldNames.UniqueID:
 					case GlobalValues.FieldNames.Latitude:
 					case GlobalValues.FieldNames.Longitude:
 						break;

@@ -196,9 +196,9 @@ namespace Jalteren.ZalbeRo
 					string name = mpField.Name;
 					switch (name)
 					{
-						case "lanroviaKey":
-						case "Latitude":
-						case "Longitude":
+						case GlobalValues.FieldNames.UniqueID:
+						case GlobalValues.FieldNames.Latitude:
+						case GlobalValues.FieldNames.Longitude:
 							break;
 						default:
 							DataRow dr = dtProps.NewRow();
