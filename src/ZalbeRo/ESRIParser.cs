@@ -523,7 +523,7 @@ namespace Jalteren.ZalbeRo
                                     int nPoints = m_brSHP.ReadInt32();
                                     if (nParts > 0 && nPoints >= 0 && RecordHolds(44L + 4L * nParts + 16L * nPoints))
                                     {
-                                        String visikey = Guid.NewGuid().ToString();
+                                        String lineID = Guid.NewGuid().ToString();
                                         List<Line> lineList = new List<Line>();
 
                                         int[] aParts = new int[nParts];
@@ -539,7 +539,7 @@ namespace Jalteren.ZalbeRo
 
                                         for (int shapeindex = 0; shapeindex < nParts; shapeindex++)
                                         {
-                                            Line line = new Line(visikey, index, shapeindex);
+                                            Line line = new Line(lineID, index, shapeindex);
                                             int nEnd;
                                             if (shapeindex == nParts - 1)
                                             {
@@ -616,7 +616,7 @@ namespace Jalteren.ZalbeRo
 
                                         if (index <= m_dtAttributes.Rows.Count)
                                         {
-                                            m_dtAttributes.Rows[index - 1][GlobalValues.FieldNames.UniqueID] = visikey;
+                                            m_dtAttributes.Rows[index - 1][GlobalValues.FieldNames.UniqueID] = lineID;
                                         }
                                     }
                                 }
@@ -665,7 +665,7 @@ namespace Jalteren.ZalbeRo
                                     int nPoints = m_brSHP.ReadInt32();
                                     if (nParts > 0 && nPoints >= 0 && RecordHolds(44L + 4L * nParts + 16L * nPoints))
                                     {
-                                        String visikey = Guid.NewGuid().ToString();
+                                        String regionID = Guid.NewGuid().ToString();
                                         List<Region> regionList = new List<Region>();
 
                                         int[] aParts = new int[nParts];
@@ -681,7 +681,7 @@ namespace Jalteren.ZalbeRo
 
                                         for (int shapeindex = 0; shapeindex < nParts; shapeindex++)
                                         {
-                                            Region region = new Region(visikey, index, shapeindex);
+                                            Region region = new Region(regionID, index, shapeindex);
                                             int nEnd;
                                             if (shapeindex == nParts - 1)
                                             {
@@ -758,7 +758,7 @@ namespace Jalteren.ZalbeRo
 
                                         if (index <= m_dtAttributes.Rows.Count)
                                         {
-                                            m_dtAttributes.Rows[index - 1][GlobalValues.FieldNames.UniqueID] = visikey;
+                                            m_dtAttributes.Rows[index - 1][GlobalValues.FieldNames.UniqueID] = regionID;
                                         }
                                     }
                                 }
