@@ -1273,10 +1273,10 @@ namespace Jalteren.ZalbeRo
 
                 for (int i = 0; i < values.Length - 1; i++)
                 {
-                    string key = (string)values.GetValue(i);
+                    string key = values[i];
                     if (key.Trim().ToUpper().IndexOf("FIPS") != -1)
                     {
-                        zone = (string)values.GetValue(i + 1);
+                        zone = values[i + 1];
                         break;
                     }
                 }

@@ -418,7 +418,7 @@ namespace Jalteren.ZalbeRo
             // Saves the caption and appends a marker so the title is unique during the window
             // search, then puts the caption back. If no window matches, the wrapper holds a zero
             // handle.
-            string savTitle = mpApplication.Caption.Clone().ToString();
+            string savTitle = mpApplication.Caption;
             mpApplication.Caption = savTitle + " -- $$$Find";
             hWnd = new FindWindowHandleByCaption().Find(mpApplication.Caption);
             mpApplication.Caption = savTitle;
@@ -440,9 +440,7 @@ namespace Jalteren.ZalbeRo
         private const int GWL_HWNDPARENT = -8;
         public static IntPtr SetWindowOwner(IntPtr windowHandle, IntPtr newOwnerHandle)
         {
-            IntPtr oldVal = IntPtr.Zero;
-            oldVal = SetWindowLong(windowHandle, GWL_HWNDPARENT, newOwnerHandle);
-            return oldVal;
+            return SetWindowLong(windowHandle, GWL_HWNDPARENT, newOwnerHandle);
         }
 
         public static string ToLongPathName(string shortName)

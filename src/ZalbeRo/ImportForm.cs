@@ -423,7 +423,7 @@ namespace Jalteren.ZalbeRo {
 
 				MapPoint.Application App = Connect_Internal.obj.MapPointApplication;
 
-				MapPoint.Map Map = App.ActiveMap as MapPoint.Map;
+				MapPoint.Map Map = App.ActiveMap;
 				bool MapSaved = Map.Saved;
 
 				MapPoint.Location NewLoc = Map.GetLocation(0.0, 0.0, 0);

@@ -252,7 +252,7 @@ namespace Jalteren.ZalbeRo
             {
                 if (m_ObjectList.Count > 0)
                 {
-                    ImportObject io = m_ObjectList[0] as ImportObject;
+                    ImportObject io = m_ObjectList[0];
                     // Only the first item decides for the whole list. The symbol lookup is skipped
                     // when that item's type is Point or a type Point derives from.
                     if (!io.GetType().IsAssignableFrom(typeof(Point)))
