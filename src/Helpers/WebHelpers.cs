@@ -12,7 +12,7 @@ namespace Jalteren.Helpers
 		public static void NavigateToURL(string url)
 		{
 			Jalteren.Helpers.WinAPIHelpers.ShellExecute(
-				(System.IntPtr)0,
+				System.IntPtr.Zero,
 				null,
 				url,
 				null,
